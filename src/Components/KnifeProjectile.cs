@@ -16,7 +16,7 @@ namespace SniperRevived.Components;
 // non-primary skill.
 public class KnifeProjectile : MonoBehaviour
 {
-    private const float MarkOnHit = 6f;
+    internal const float MarkOnHit = 6f;
 
     internal static GameObject projectilePrefab;
     internal static GameObject blinkEffect;

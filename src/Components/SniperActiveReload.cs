@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace SniperRevived.Components;
 
-internal enum ReloadTier { Bad, Good, Perfect }
+public enum ReloadTier { Bad, Good, Perfect }
 
 // Timing of the active reload bar. The windows are fractions of the base
 // duration; each tier has its own damage multiplier.

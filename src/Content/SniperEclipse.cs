@@ -19,6 +19,7 @@ namespace SniperRevived.Content
                 "Saved eclipse progress for SniperRevived (0 = none, 1-8 = cleared through that eclipse)." +
                 " Set higher to unlock up to that level on launch when profile hooks apply.");
             RoR2Application.onLoad += ApplySavedLevel;
+            Run.onClientGameOverGlobal += OnRunEnded;
             SniperRevivedPlugin.Log.LogInfo($"Sniper eclipse config ready (saved level {eclipseLevel.Value})");
         }
 
@@ -44,6 +45,16 @@ namespace SniperRevived.Content
                     break;
                 }
             }
+        }
+
+        // A won run on an eclipse difficulty, played as the Sniper, saves that eclipse level.
+        private static void OnRunEnded(Run run, RunReport report)
+        {
+            if (!run || report == null || !report.gameEnding || !report.gameEnding.isWin) return;
+            int level = run.selectedDifficulty - DifficultyIndex.Eclipse1 + 1;
+            if (level < 1 || level > 8) return;
+            var master = LocalUserManager.GetFirstLocalUser()?.cachedMaster;
+            if (master && master.bodyPrefab == SniperBody.bodyPrefab) ReportProgress(level);
         }
 
         internal static void ReportProgress(int level)

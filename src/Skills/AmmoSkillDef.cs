@@ -3,6 +3,8 @@ using RoR2.Skills;
 
 namespace SniperRevived.Skills
 {
+    public enum AmmoKind { Standard, Explosive, Burst, Plasma, Shock, Spore }
+
     // An ammo type is a SkillDef on the Ammo slot, so ammo is picked like any
     // other swappable skill and the kind rides on the SkillDef itself.
     public class AmmoSkillDef : SkillDef

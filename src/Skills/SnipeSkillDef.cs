@@ -54,7 +54,7 @@ namespace SniperRevived.Skills
         public override Sprite GetCurrentIcon([NotNull] GenericSkill skillSlot)
         {
             SniperController controller = Controller(skillSlot);
-            return controller && controller.phase != SnipePhase.Ready && reloadIcon ? reloadIcon : icon;
+            return controller && controller.phase != SniperController.ReloadPhase.Loaded && reloadIcon ? reloadIcon : icon;
         }
 
         /// <summary>

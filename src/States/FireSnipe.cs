@@ -338,7 +338,7 @@ namespace SniperRevived.States
                     return continueTrace;
                 };
             }
-            else if (ammo == AmmoKind.Fmj)
+            else if (ammo == AmmoKind.Standard)
             {
                 FmjRicochet.Attach(attack);
             }

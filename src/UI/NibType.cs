@@ -1,0 +1,4 @@
+namespace SniperRevived.UI
+{
+    internal enum NibType { None, Bar, ArrowShort, ArrowLong }
+}
