@@ -62,6 +62,7 @@ namespace RoR2
             {
                 Collider col = h.collider;
                 if (!col || BelongsTo(col, owner)) continue;
+                if (h.distance <= 0f && Vector3.Dot(col.transform.position - origin, dir) < 0f) continue; // a ray leaving a surface doesn't meet it
                 HurtBox box = col.GetComponent<HurtBox>();
                 HealthComponent health = box ? box.healthComponent : null;
                 if (smartCollision && health && !struck.Add(health)) continue;
