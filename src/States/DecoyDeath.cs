@@ -30,26 +30,7 @@ namespace SniperRevived.States
             }
 
             if (NetworkServer.active)
-            {
-                new BlastAttack
-                {
-                    attacker = gameObject,
-                    inflictor = gameObject,
-                    attackerFiltering = AttackerFiltering.Default,
-                    baseDamage = damageStat * DamageCoefficient,
-                    baseForce = 0f,
-                    bonusForce = Vector3.zero,
-                    crit = RollCrit(),
-                    damageColorIndex = DamageColorIndex.Default,
-                    damageType = DamageType.Stun1s,
-                    falloffModel = BlastAttack.FalloffModel.None,
-                    losType = BlastAttack.LoSType.None,
-                    position = position,
-                    procCoefficient = 1f,
-                    radius = Radius,
-                    teamIndex = TeamComponent.GetObjectTeam(gameObject),
-                }.Fire();
-            }
+                AreaBlast.Fire(gameObject, position, damageStat * DamageCoefficient, Radius, RollCrit(), DamageType.Stun1s);
 
             Transform model = GetModelTransform();
             if (model)

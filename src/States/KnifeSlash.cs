@@ -26,26 +26,8 @@ namespace SniperRevived.States
 
             if (NetworkServer.active)
             {
-                TeamIndex team = TeamComponent.GetObjectTeam(gameObject);
-                new BlastAttack
-                {
-                    attacker = gameObject,
-                    inflictor = gameObject,
-                    attackerFiltering = AttackerFiltering.Default,
-                    baseDamage = damageStat * DamageCoefficient,
-                    baseForce = 0f,
-                    bonusForce = Vector3.zero,
-                    crit = RollCrit(),
-                    damageColorIndex = DamageColorIndex.Default,
-                    damageType = DamageType.Generic,
-                    falloffModel = BlastAttack.FalloffModel.None,
-                    losType = BlastAttack.LoSType.None,
-                    position = position,
-                    procCoefficient = 1f,
-                    radius = Radius,
-                    teamIndex = team,
-                }.Fire();
-                KnifeProjectile.MarkNearby(position, team, Radius, KnifeProjectile.MarkOnHit);
+                AreaBlast.Fire(gameObject, position, damageStat * DamageCoefficient, Radius, RollCrit(), DamageType.Generic);
+                KnifeProjectile.MarkNearby(position, TeamComponent.GetObjectTeam(gameObject), Radius, KnifeProjectile.MarkOnHit);
             }
         }
 

@@ -47,7 +47,6 @@ namespace SniperRevived.UI
             Image image = rect.gameObject.AddComponent<Image>();
             image.sprite = sprite;
             image.color = color;
-            image.raycastTarget = false;
             return image;
         }
 
@@ -57,7 +56,6 @@ namespace SniperRevived.UI
             image.texture = texture;
             image.uvRect = uvRect;
             image.color = color;
-            image.raycastTarget = false;
             return image;
         }
 

@@ -14,7 +14,6 @@ namespace UnityEngine
         internal bool active = true, prefab, dontDestroy;
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -29,7 +28,6 @@ namespace UnityEngine
         }
 
         public Transform transform => tr;
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy
         {
@@ -47,14 +45,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        internal bool isPrefab
-        {
-            get
-            {
-                for (var t = tr; t != null; t = t.parentT) if (t.go.prefab) return true;
-                return false;
-            }
-        }
 
         public void SetActive(bool value)
         {
@@ -68,7 +58,7 @@ namespace UnityEngine
         {
             if (typeof(Transform).IsAssignableFrom(type)) return SwapTransform(type);
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var need in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                foreach (var need in new[] { r.m_Type0 })
                     if (need != null && GetComponent(need) == null) AddComponent(need);
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
@@ -131,15 +121,6 @@ namespace UnityEngine
             if (!all && !t.go.active) return;
             foreach (var c in t.go.comps) if (c is T x) l.Add(x);
             foreach (var k in t.kids) Collect(k, l, all);
-        }
-        public T GetComponentInParent<T>()
-        {
-            for (var t = tr; t != null; t = t.parentT)
-            {
-                var c = t.go.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)

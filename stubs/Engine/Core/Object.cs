@@ -33,7 +33,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object => Make(original, null, false, null, default);
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace = false) where T : Object => Make(original, parent, instantiateInWorldSpace, null, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Make(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Make(original, parent, false, position, rotation);
 
         static T Make<T>(T original, Transform parent, bool world, Vector3? pos, Quaternion rot) where T : Object
         {

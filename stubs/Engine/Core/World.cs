@@ -194,7 +194,6 @@ namespace StandIn
                 var y = e.Current;
                 if (y is System.Collections.IEnumerator n) { c.stack.Push(n); continue; }
                 c.wait = y;
-                if (y is WaitForSeconds w) c.until = now + w.seconds;
                 return;
             }
             c.done = true;
@@ -206,7 +205,7 @@ namespace StandIn
                 if (c.done) continue;
                 if (!c.owner || !c.owner.gameObject.activeInHierarchy) { c.done = true; continue; }
                 var w = c.wait;
-                if (w is WaitForFixedUpdate ? fixedPhase : !fixedPhase && (w is WaitForSeconds ? now >= c.until - 1e-6 : !(w is Coroutine o) || o.done))
+                if (w is WaitForFixedUpdate ? fixedPhase : !fixedPhase && (!(w is Coroutine o) || o.done))
                     Advance(c);
             }
             routines.RemoveAll(c => c.done);

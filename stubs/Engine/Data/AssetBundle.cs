@@ -23,12 +23,8 @@ namespace UnityEngine
             return bundle;
         }
 
-        public string[] GetAllAssetNames() => entries.Keys.ToArray();
-        public bool Contains(string name) => entries.ContainsKey(name);
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
         public Object LoadAsset(string name, Type type) => As(Get(name), type);
-        public T[] LoadAllAssets<T>() where T : Object => entries.Keys.Select(LoadAsset<T>).Where(a => a != null).ToArray();
-        public void Unload(bool unloadAllLoadedObjects) { entries.Clear(); loaded.Clear(); }
 
         static Object As(Object asset, Type type)
         {

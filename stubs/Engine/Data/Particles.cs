@@ -31,7 +31,7 @@ namespace UnityEngine
             colorOn, sizeOn, separateAxes, trailOn, sizeAffectsWidth = true, inheritParticleColor = true, playing;
         internal int maxParticles = 1000, ribbonCount = 1;
         internal MinMaxCurve startLifetime = 5f, startSpeed = 5f, startSizeX = 1f, startSizeY = 1f, startSizeZ = 1f,
-            startRotationX, startRotationY, startRotationZ, rateOverTime = 10f, rateOverDistance, sizeX = 1f, sizeY = 1f, sizeZ = 1f, widthOverTrail = 1f;
+            startRotationX, startRotationY, rateOverTime = 10f, rateOverDistance, sizeX = 1f, sizeY = 1f, sizeZ = 1f, widthOverTrail = 1f;
         internal MinMaxGradient startColor = Color.white, lifeColor = Color.white, trailLifeColor = Color.white, colorOverTrail = Color.white;
         internal ParticleSystemSimulationSpace simulationSpace;
         internal ParticleSystemCullingMode cullingMode;
@@ -45,13 +45,11 @@ namespace UnityEngine
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule { s = this };
         public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule { s = this };
         public TrailModule trails => new TrailModule { s = this };
-        public bool isPlaying => playing;
 
         void Awake() { if (playOnAwake) Play(false); }
         ParticleSystem[] Systems(bool withChildren) => withChildren ? gameObject.GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
         public void Play(bool withChildren = true) { foreach (var p in Systems(withChildren)) p.playing = true; }
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { foreach (var p in Systems(withChildren)) p.playing = false; }
-        public void Clear(bool withChildren = true) { }
 
         public struct MainModule
         {
@@ -66,10 +64,8 @@ namespace UnityEngine
             public MinMaxCurve startSizeY { get => s.startSizeY; set => s.startSizeY = value; }
             public MinMaxCurve startSizeZ { get => s.startSizeZ; set => s.startSizeZ = value; }
             public bool startRotation3D { get => s.startRotation3D; set => s.startRotation3D = value; }
-            public MinMaxCurve startRotation { get => s.startRotationZ; set => s.startRotationZ = value; }
             public MinMaxCurve startRotationX { get => s.startRotationX; set => s.startRotationX = value; }
             public MinMaxCurve startRotationY { get => s.startRotationY; set => s.startRotationY = value; }
-            public MinMaxCurve startRotationZ { get => s.startRotationZ; set => s.startRotationZ = value; }
             public MinMaxGradient startColor { get => s.startColor; set => s.startColor = value; }
             public int maxParticles { get => s.maxParticles; set => s.maxParticles = value; }
             public ParticleSystemSimulationSpace simulationSpace { get => s.simulationSpace; set => s.simulationSpace = value; }
@@ -143,7 +139,6 @@ namespace UnityEngine
             public MinMaxGradient(Color color) : this() { this.color = color; }
             public MinMaxGradient(Gradient gradient) : this() { mode = ParticleSystemGradientMode.Gradient; this.gradient = gradient; }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
     }
 }

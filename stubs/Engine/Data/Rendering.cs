@@ -21,27 +21,14 @@ namespace UnityEngine
         public Dictionary<string, Texture> textures = new();
         public Dictionary<string, Vector2> textureScales = new();
         public List<string> keywords = new();
-        Material() { }
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source)
-        {
-            shader = source.shader; name = source.name;
-            floats = new(source.floats); colors = new(source.colors); vectors = new(source.vectors);
-            textures = new(source.textures); textureScales = new(source.textureScales); keywords = new(source.keywords);
-        }
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
         public void SetColor(string name, Color value) => colors[name] = value;
-        public Color GetColor(string name) => colors.TryGetValue(name, out var v) ? v : default;
         public void SetVector(string name, Vector4 value) => vectors[name] = value;
-        public Vector4 GetVector(string name) => vectors.TryGetValue(name, out var v) ? v : default;
         public void SetTexture(string name, Texture value) => textures[name] = value;
-        public Texture GetTexture(string name) => textures.TryGetValue(name, out var v) ? v : null;
         public void SetTextureScale(string name, Vector2 value) => textureScales[name] = value;
-        public Vector2 GetTextureScale(string name) => textureScales.TryGetValue(name, out var v) ? v : new Vector2(1f, 1f);
         public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
@@ -60,7 +47,6 @@ namespace UnityEngine
         public TextureFormat format = TextureFormat.RGBA32;
         public int applied;
         Color[] pixels;
-        public Texture2D() : this(1, 1) { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { this.format = format; }
         int Index(int x, int y)
@@ -76,7 +62,6 @@ namespace UnityEngine
             if (colors == null || colors.Length != pixels.Length) throw new ArgumentException("SetPixels needs width * height colors");
             colors.CopyTo(pixels, 0);
         }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) => applied++;
     }
 
@@ -92,9 +77,6 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        public Vector3[] vertices = new Vector3[0], normals = new Vector3[0];
-        public Vector2[] uv = new Vector2[0];
-        public int[] triangles = new int[0];
     }
 
     public class MeshFilter : Component { public Mesh sharedMesh; }
@@ -113,9 +95,9 @@ namespace UnityEngine
     }
 
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh; }
+    public class SkinnedMeshRenderer : Renderer { }
 
-    public class Camera : Behaviour { public float fieldOfView = 60f; }
+    public class Camera : Behaviour { }
 
     public enum RenderTextureFormat { ARGB32 = 0, Default = 7, ARGBFloat = 11 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
@@ -131,7 +113,6 @@ namespace UnityEngine
         { this.width = width; this.height = height; this.depth = depth; this.format = format; this.readWrite = readWrite; }
         public bool Create() => created = true;
         public void Release() => created = false;
-        public bool IsCreated() => created;
     }
 
     public class ComputeShader : Object
@@ -158,16 +139,8 @@ namespace UnityEngine
     {
         public RuntimeAnimatorController runtimeAnimatorController;
         public Avatar avatar;
-        public float speed = 1f;
         public List<(string state, int layer, float time)> plays = new();
-        public Dictionary<string, float> parameters = new();
         public int GetLayerIndex(string layerName) => runtimeAnimatorController ? Array.IndexOf(runtimeAnimatorController.layers, layerName) : -1;
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => plays.Add((stateName, layer, normalizedTime));
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) => plays.Add((stateName, layer, fixedTime));
-        public void CrossFadeInFixedTime(string stateName, float transitionDuration, int layer = -1) => plays.Add((stateName, layer, 0f));
-        public void SetFloat(string name, float value) => parameters[name] = value;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) ? v : 0f;
-        public void SetBool(string name, bool value) => parameters[name] = value ? 1f : 0f;
-        public bool GetBool(string name) => GetFloat(name) != 0f;
     }
 }

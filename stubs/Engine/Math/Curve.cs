@@ -25,15 +25,8 @@ namespace UnityEngine
             this.keys = (Keyframe[])(keys ?? new Keyframe[0]).Clone();
             Array.Sort(this.keys, (a, b) => a.time.CompareTo(b.time));
         }
-        public int length => keys.Length;
-        public Keyframe this[int i] => keys[i];
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float s = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0;
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0, s), new Keyframe(timeEnd, valueEnd, s, 0));
-        }
         public float Evaluate(float time)
         {
             if (keys == null || keys.Length == 0) return 0;

@@ -8,21 +8,17 @@ namespace UnityEngine
 {
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
     public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
     public struct RaycastHit
     {
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider ? collider.transform : null;
-        public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
     }
 
     public class Collider : Component
     {
         public bool enabled = true, isTrigger;
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         internal virtual float LocalRadius => 0.5f;
         internal virtual Vector3 LocalCenter => Vector3.zero;
         internal Vector3 WorldCenter => transform.TransformPoint(LocalCenter);
@@ -73,8 +69,7 @@ namespace UnityEngine
 
     public class CapsuleCollider : Collider
     {
-        public float radius = 0.5f, height = 2;
-        public int direction = 1;
+        public float radius = 0.5f;
         public Vector3 center;
         internal override float LocalRadius => radius;
         internal override Vector3 LocalCenter => center;
@@ -87,21 +82,11 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public Vector3 velocity, angularVelocity;
+        public Vector3 velocity;
         public float mass = 1, drag, angularDrag = 0.05f;
         public bool useGravity = true, isKinematic;
         public RigidbodyInterpolation interpolation;
         public CollisionDetectionMode collisionDetectionMode;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion q) => transform.rotation = q;
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
-        {
-            if (isKinematic) return;
-            float dt = Time.fixedDeltaTime;
-            velocity += mode == ForceMode.Force ? f * dt / mass : mode == ForceMode.Acceleration ? f * dt : mode == ForceMode.Impulse ? f / mass : f;
-        }
     }
 
     public static class Physics
@@ -157,9 +142,5 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, q);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(origin, direction, out _, maxDistance, layerMask, q);
     }
 }

@@ -38,12 +38,8 @@ namespace RoR2
 
         float L(float b, float l) => b + l * (level - 1f);
         public float maxHealth => L(baseMaxHealth, levelMaxHealth);
-        public float regen => L(baseRegen, levelRegen);
         public float maxShield => L(baseMaxShield, levelMaxShield);
         public float moveSpeed => L(baseMoveSpeed, levelMoveSpeed) * (isSprinting ? sprintingSpeedMultiplier : 1f);
-        public float acceleration => baseAcceleration;
-        public float jumpPower => L(baseJumpPower, levelJumpPower);
-        public int maxJumpCount => baseJumpCount;
         public float damage => L(baseDamage, levelDamage);
         public float attackSpeed => L(baseAttackSpeed, levelAttackSpeed);
         public float crit => L(baseCrit, levelCrit);
@@ -51,15 +47,12 @@ namespace RoR2
 
         public HealthComponent healthComponent => GetComponent<HealthComponent>();
         public TeamComponent teamComponent => GetComponent<TeamComponent>();
-        public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
-        public CharacterDirection characterDirection => GetComponent<CharacterDirection>();
         public InputBankTest inputBank => GetComponent<InputBankTest>();
         public SkillLocator skillLocator => GetComponent<SkillLocator>();
         public ModelLocator modelLocator => GetComponent<ModelLocator>();
         public NetworkIdentity networkIdentity => GetComponent<NetworkIdentity>();
         public bool hasEffectiveAuthority => true;
         public Vector3 corePosition => coreTransform ? coreTransform.position : transform.position;
-        public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : corePosition;
 
         public void SetAimTimer(float duration) => aimTimer = duration;
         public void OnSkillActivated(GenericSkill skill) => lastActivatedSkill = skill;

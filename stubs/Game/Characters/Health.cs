@@ -9,7 +9,7 @@ namespace RoR2
     public enum BuffIndex { None = -1 }
     [Flags] public enum DamageType : uint { Generic = 0, NonLethal = 1, BypassArmor = 2, SlowOnHit = 8, Stun1s = 32, DoT = 1u << 20 }
     public enum DamageColorIndex : byte { Default, Bleed, Heal, Item, Poison, WeakPoint }
-    [Serializable] public struct ProcChainMask { public uint mask; }
+    [Serializable] public struct ProcChainMask { }
 
     public class BuffDef : ScriptableObject
     {

@@ -39,7 +39,6 @@ namespace RoR2
         }
 
         public CharacterBody GetBody() => bodyInstanceObject ? bodyInstanceObject.GetComponent<CharacterBody>() : null;
-        public GameObject GetBodyObject() => bodyInstanceObject;
 
         public void TrueKill()
         {

@@ -17,7 +17,6 @@ namespace RoR2
         {
             public Renderer renderer;
             public Material defaultMaterial;
-            public bool ignoreOverlays, hideOnDeath;
         }
 
         public CharacterBody body;

@@ -51,24 +51,17 @@ namespace RoR2
             if (i < 0 && bodyObject && bodyObject.GetComponent<CharacterBody>() is CharacterBody b && b && Catalog.At(bodyPrefabs, (int)b.bodyIndex)) i = (int)b.bodyIndex;
             return (BodyIndex)i;
         }
-        public static BodyIndex FindBodyIndex(string bodyName) => (BodyIndex)Catalog.Named(bodyPrefabs, bodyName);
-        public static GameObject GetBodyPrefab(BodyIndex bodyIndex) => Catalog.At(bodyPrefabs, (int)bodyIndex);
-        public static GameObject FindBodyPrefab(string bodyName) => GetBodyPrefab(FindBodyIndex(bodyName));
     }
 
     public static class MasterCatalog
     {
         public enum MasterIndex { None = -1 }
         internal static GameObject[] masterPrefabs = Array.Empty<GameObject>();
-        public static MasterIndex FindMasterIndex(GameObject masterPrefab) => (MasterIndex)Catalog.IndexOf(masterPrefabs, masterPrefab);
-        public static GameObject GetMasterPrefab(MasterIndex masterIndex) => Catalog.At(masterPrefabs, (int)masterIndex);
     }
 
     public static class SurvivorCatalog
     {
         internal static SurvivorDef[] survivorDefs = Array.Empty<SurvivorDef>();
-        public static IEnumerable<SurvivorDef> allSurvivorDefs => survivorDefs;
-        public static SurvivorDef GetSurvivorDef(SurvivorIndex survivorIndex) => Catalog.At(survivorDefs, (int)survivorIndex);
         public static SurvivorDef FindSurvivorDef(string cachedName) => Array.Find(survivorDefs, s => s.cachedName == cachedName);
         public static SurvivorDef FindSurvivorDefFromBody(GameObject characterBodyPrefab) =>
             characterBodyPrefab ? Array.Find(survivorDefs, s => s.bodyPrefab == characterBodyPrefab) : null;
@@ -78,33 +71,26 @@ namespace RoR2
     {
         internal static SkillDef[] skillDefs = Array.Empty<SkillDef>();
         internal static SkillFamily[] skillFamilies = Array.Empty<SkillFamily>();
-        public static SkillDef GetSkillDef(SkillIndex skillDefIndex) => Catalog.At(skillDefs, (int)skillDefIndex);
     }
 
     public static class BuffCatalog
     {
         internal static BuffDef[] buffDefs = Array.Empty<BuffDef>();
-        public static BuffDef GetBuffDef(BuffIndex buffIndex) => Catalog.At(buffDefs, (int)buffIndex);
-        public static BuffIndex FindBuffIndex(string buffName) => (BuffIndex)Catalog.Named(buffDefs, buffName);
     }
 
     public static class EntityStateCatalog
     {
         internal static Type[] stateIndexToType = Array.Empty<Type>();
-        public static int GetStateIndex(Type entityStateType) => Array.IndexOf(stateIndexToType, entityStateType);
     }
 
     public static class EffectCatalog
     {
         internal static GameObject[] effectPrefabs = Array.Empty<GameObject>();
-        public static int FindEffectIndexFromPrefab(GameObject effectPrefab) => Catalog.IndexOf(effectPrefabs, effectPrefab);
     }
 
     public static class ProjectileCatalog
     {
         internal static GameObject[] projectilePrefabs = Array.Empty<GameObject>();
-        public static int GetProjectileIndex(GameObject projectileObject) => Catalog.IndexOf(projectilePrefabs, projectileObject);
-        public static GameObject GetProjectilePrefab(int projectileIndex) => Catalog.At(projectilePrefabs, projectileIndex);
     }
 
     public static class ItemCatalog

@@ -26,8 +26,8 @@ namespace RoR2.UI
 
     public class CrosshairController : MonoBehaviour
     {
-        [Serializable] public struct SpritePosition { public RectTransform target; public Vector3 zeroPosition, onePosition; }
-        [Serializable] public struct SkillStockSpriteDisplay { public GameObject target; public SkillSlot skillSlot; public int minimumStockCountToBeValid, maximumStockCountToBeValid; }
+        [Serializable] public struct SpritePosition { }
+        [Serializable] public struct SkillStockSpriteDisplay { }
         public SpritePosition[] spriteSpreadPositions;
         public SkillStockSpriteDisplay[] skillStockSpriteDisplays;
         public RawImage[] remapSprites;

@@ -1,4 +1,4 @@
-// Stand-in of the game's item displays: ItemDisplayRuleSet, DisplayRuleGroup, ItemDisplayRule, ItemDisplayRuleType, LimbFlags.
+// Stand-in of the game's item displays: ItemDisplayRuleSet, DisplayRuleGroup, ItemDisplayRule, ItemDisplayRuleType.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -7,8 +7,6 @@ namespace RoR2
 {
     public enum ItemDisplayRuleType { ParentedPrefab, LimbMask }
 
-    [Flags] public enum LimbFlags { None = 0, Head = 1, RightArm = 2, LeftArm = 4, RightCalf = 8, LeftCalf = 16 }
-
     [Serializable]
     public struct ItemDisplayRule
     {
@@ -16,7 +14,6 @@ namespace RoR2
         public GameObject followerPrefab;
         public string childName;
         public Vector3 localPos, localAngles, localScale;
-        public LimbFlags limbMask;
     }
 
     [Serializable] public struct DisplayRuleGroup { public ItemDisplayRule[] rules; }

@@ -24,13 +24,10 @@ namespace EntityStates
         public bool isAuthority => true;
         public CharacterBody characterBody => GetComponent<CharacterBody>();
         public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
-        public CharacterDirection characterDirection => GetComponent<CharacterDirection>();
         public InputBankTest inputBank => GetComponent<InputBankTest>();
         public SkillLocator skillLocator => GetComponent<SkillLocator>();
-        public HealthComponent healthComponent => GetComponent<HealthComponent>();
         public ModelLocator modelLocator => GetComponent<ModelLocator>();
         public CameraTargetParams cameraTargetParams => GetComponent<CameraTargetParams>();
-        public TeamComponent teamComponent => GetComponent<TeamComponent>();
 
         public T GetComponent<T>() where T : Component => outer ? outer.GetComponent<T>() : null;
 
@@ -165,7 +162,6 @@ namespace EntityStates
     public class StunState : BaseState
     {
         public float stunDuration = 0.35f;
-        public void ExtendStun(float duration) => stunDuration += duration;
 
         public override void FixedUpdate()
         {

@@ -84,7 +84,6 @@ namespace RoR2
     {
         public string skillName;
         public SkillFamily _skillFamily;
-        public SkillFamily skillFamily => _skillFamily;
         public SkillDef skillDef, baseSkill;
         public int stock, maxStock;
         public float rechargeStopwatch, finalRechargeInterval;
@@ -124,7 +123,6 @@ namespace RoR2
             skillInstanceData = skillDef.OnAssigned(this);
         }
 
-        public bool IsReady() => skillDef && skillDef.IsReady(this);
         public bool CanExecute() => skillDef && skillDef.CanExecute(this);
 
         public bool ExecuteIfReady()
@@ -142,7 +140,7 @@ namespace RoR2
         public struct PassiveSkill
         {
             public bool enabled;
-            public string skillNameToken, skillDescriptionToken, keywordToken;
+            public string skillNameToken, skillDescriptionToken;
             public Sprite icon;
         }
 

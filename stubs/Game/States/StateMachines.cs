@@ -97,7 +97,6 @@ namespace RoR2
         {
             public bool down, wasDown;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
         }
 
         public ButtonState skill1, skill2, skill3, skill4, jump;
