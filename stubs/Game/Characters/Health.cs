@@ -7,7 +7,7 @@ namespace RoR2
 {
     public enum TeamIndex : sbyte { None = -1, Neutral, Player, Monster, Lunar, Void, Count }
     public enum BuffIndex { None = -1 }
-    [Flags] public enum DamageType : uint { Generic = 0, NonLethal = 1, BypassArmor = 2, SlowOnHit = 8, Stun1s = 32, DoT = 1u << 20 }
+    [Flags] public enum DamageType : uint { Generic = 0, SlowOnHit = 8, Stun1s = 32, DoT = 1u << 20 }
     public enum DamageColorIndex : byte { Default, Bleed, Heal, Item, Poison, WeakPoint }
     [Serializable] public struct ProcChainMask { }
 
@@ -108,14 +108,11 @@ namespace RoR2
             CharacterBody b = body, attackerBody = damageInfo.attacker ? damageInfo.attacker.GetComponent<CharacterBody>() : null;
             float d = damageInfo.damage;
             if (damageInfo.crit) d *= attackerBody ? attackerBody.critMultiplier : 2f;
-            float armor = b && (damageInfo.damageType & DamageType.BypassArmor) == 0 ? b.armor : 0f;
+            float armor = b ? b.armor : 0f;
             d = Mathf.Max(0f, d * (armor >= 0f ? 100f / (100f + armor) : 2f - 100f / (100f - armor)));
             float s = Mathf.Min(shield, d);
             shield -= s;
             health = Mathf.Max(0f, health - (d - s));
-            if ((damageInfo.damageType & DamageType.NonLethal) != 0 && health <= 0f) health = 1f;
-            CharacterMotor motor = GetComponent<CharacterMotor>();
-            if (motor && damageInfo.force.sqrMagnitude > 0f) motor.ApplyForce(damageInfo.force);
             SetStateOnHurt hurt = GetComponent<SetStateOnHurt>();
             if (alive && hurt && hurt.canBeStunned && (damageInfo.damageType & DamageType.Stun1s) != 0) hurt.SetStun(1f);
             if (!alive) Die(damageInfo, d);
