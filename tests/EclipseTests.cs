@@ -21,7 +21,7 @@ public class EclipseTests : GameTest
     }
 
     [Fact]
-    public void Eclipse_WinSavesTheLevel_AndTheGamesLoadGrantsUpToIt()
+    public void Eclipse_WinSavesTheLevel_AndTheProfileSignInAtLaunchGrantsUpToIt()
     {
         UserProfile profile = LocalUserManager.GetFirstLocalUser().userProfile;
         Assert.Equal(0, SavedLevel());

@@ -19,6 +19,7 @@ namespace SniperRevived.Content
                 "Saved eclipse progress for SniperRevived (0 = none, 1-8 = cleared through that eclipse)." +
                 " Set higher to unlock up to that level on launch when profile hooks apply.");
             RoR2Application.onLoad += ApplySavedLevel;
+            LocalUserManager.onUserSignIn += _ => ApplySavedLevel();
             Run.onClientGameOverGlobal += OnRunEnded;
             SniperRevivedPlugin.Log.LogInfo($"Sniper eclipse config ready (saved level {eclipseLevel.Value})");
         }

@@ -269,12 +269,12 @@ namespace SniperRevived.States
 
         private static float ZoomToFov(float zoomFactor)
         {
-            return Mathf.Atan(ViewAngleStart / zoomFactor) * Mathf.Rad2Deg;
+            return 2f * Mathf.Atan(ViewAngleStart / zoomFactor) * Mathf.Rad2Deg;
         }
 
         private static float ComputeViewAngle(float fov)
         {
-            return fov * Mathf.Deg2Rad * Mathf.Tan(fov * Mathf.Deg2Rad);
+            return Mathf.Tan(fov * 0.5f * Mathf.Deg2Rad);
         }
     }
 }

@@ -66,6 +66,7 @@ namespace SniperRevived.UI
             if (renderTexture)
             {
                 renderTexture.Release();
+                Destroy(renderTexture);
                 renderTexture = null;
             }
         }
@@ -90,6 +91,7 @@ namespace SniperRevived.UI
         {
             if (renderTexture.width == Screen.width && renderTexture.height == Screen.height) return;
             renderTexture.Release();
+            Destroy(renderTexture);
             renderTexture = new RenderTexture(Screen.width, Screen.height, 0, RenderTextureFormat.ARGBFloat, RenderTextureReadWrite.Linear)
             {
                 enableRandomWrite = true,

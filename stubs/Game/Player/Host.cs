@@ -24,7 +24,13 @@ namespace StandIn
             return go;
         }
 
-        public static void LoadGame() => GameContent.LoadGame();
+        // A launch: the profile signs in after the game has loaded.
+        public static void LoadGame()
+        {
+            LocalUserManager.SetSignedIn(false);
+            GameContent.LoadGame();
+            LocalUserManager.SetSignedIn(true);
+        }
 
         public static CharacterBody StartRun(SurvivorDef survivor, Vector3 position, params SkillDef[] loadout)
         {

@@ -8,7 +8,15 @@ namespace RoR2
     public static class LocalUserManager
     {
         internal static readonly LocalUser firstLocalUser = new LocalUser { userProfile = new UserProfile() };
-        public static LocalUser GetFirstLocalUser() => firstLocalUser;
+        static bool signedIn;
+        public static event Action<LocalUser> onUserSignIn;
+        public static LocalUser GetFirstLocalUser() => signedIn ? firstLocalUser : null;
+
+        internal static void SetSignedIn(bool value)
+        {
+            signedIn = value;
+            if (value) onUserSignIn?.Invoke(firstLocalUser);
+        }
     }
 
     public class LocalUser
