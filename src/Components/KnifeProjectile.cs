@@ -28,8 +28,8 @@ public class KnifeProjectile : MonoBehaviour
 
     internal static void Create()
     {
-        blinkEffect = GameAssets.Load<GameObject>("8afce31ca3044da4fbfd73e3eb1f7996");
-        slashEffect = GameAssets.Load<GameObject>("466472f41b222f0449819418a23e7d78");
+        blinkEffect = GameAssets.Load<GameObject>(GameAssets.HuntressBlink);
+        slashEffect = GameAssets.Load<GameObject>(GameAssets.MercWhirlwindSlash);
 
         var ghostAsset = SniperAssets.bundle.LoadAsset<GameObject>("assets/__export/knifeprojectileghost.prefab");
         GameObject ghost = null;

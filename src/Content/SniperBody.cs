@@ -110,7 +110,7 @@ namespace SniperRevived.Content {
         // renderers) back up to the prefab.
         internal static GameObject CloneWithSniperModel(string name) {
             // Works on a clone, so changes here never touch the loaded prefab itself.
-            GameObject prefab = PrefabAPI.InstantiateClone(GameAssets.Load<GameObject>("64ee0a4463fdfdc41ac7a06c8f5f2f0f"), name);
+            GameObject prefab = PrefabAPI.InstantiateClone(GameAssets.Load<GameObject>(GameAssets.CommandoBody), name);
 
             ModelLocator locator = prefab.GetComponent<ModelLocator>();
             // The base transform must be found before the old model is destroyed on the next line,
@@ -211,7 +211,7 @@ namespace SniperRevived.Content {
             footsteps.baseFootstepString = "Play_player_footstep";
             footsteps.sprintFootstepOverrideString = "";
             footsteps.enableFootstepDust = true;
-            footsteps.footstepDustPrefab = GameAssets.Load<GameObject>("54876d97bd8f1c746876857be428158c");
+            footsteps.footstepDustPrefab = GameAssets.Load<GameObject>(GameAssets.FootstepDust);
 
             return prefab;
         }

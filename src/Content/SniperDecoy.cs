@@ -33,8 +33,8 @@ namespace SniperRevived.Content {
         private static readonly Dictionary<CharacterMaster, CharacterMaster> Live = new Dictionary<CharacterMaster, CharacterMaster>();
 
         internal static void Create() {
-            cloakBuff = GameAssets.Load<BuffDef>("f8ae3093de860bd4a84d1987b1a41b3d");
-            cloakSpeedBuff = GameAssets.Load<BuffDef>("241e8b3bc7780a84c80f09f9e4e057e0");
+            cloakBuff = GameAssets.Load<BuffDef>(GameAssets.Cloak);
+            cloakSpeedBuff = GameAssets.Load<BuffDef>(GameAssets.CloakSpeed);
 
             bodyPrefab = SniperBody.CloneWithSniperModel("SniperRevivedDecoyBody");
             // With every skill slot gone, the AI driver below uses SkillSlot.None.
@@ -99,7 +99,7 @@ namespace SniperRevived.Content {
             ContentAddition.AddBody(bodyPrefab);
 
             // A companion master with its skill drivers replaced by a single stand-still driver.
-            masterPrefab = PrefabAPI.InstantiateClone(GameAssets.Load<GameObject>("f146e1c7699e35b43b70e119b46875e8"), "SniperRevivedDecoyMaster");
+            masterPrefab = PrefabAPI.InstantiateClone(GameAssets.Load<GameObject>(GameAssets.CommandoMonsterMaster), "SniperRevivedDecoyMaster");
             // All inherited drivers are removed at once, so the single driver added next is the
             // only one the AI can choose.
             foreach (AISkillDriver driver in masterPrefab.GetComponents<AISkillDriver>()) Object.DestroyImmediate(driver);

@@ -245,7 +245,7 @@ namespace SniperRevived.Content
 
         private static Transform CommandoModel()
         {
-            var body = GameAssets.Load<GameObject>("64ee0a4463fdfdc41ac7a06c8f5f2f0f");
+            var body = GameAssets.Load<GameObject>(GameAssets.CommandoBody);
             var locator = body ? body.GetComponent<ModelLocator>() : null;
             var model = locator ? locator.modelTransform : null;
             return model && model.GetComponent<CharacterModel>() ? model : null;

@@ -79,7 +79,7 @@ namespace SniperRevived.Content
 
         private static Shader FindStandardShader()
         {
-            var body = GameAssets.Load<GameObject>("64ee0a4463fdfdc41ac7a06c8f5f2f0f");
+            var body = GameAssets.Load<GameObject>(GameAssets.CommandoBody);
             var model = body.GetComponentInChildren<CharacterModel>();
             foreach (var info in model.baseRendererInfos)
                 if (info.defaultMaterial && info.defaultMaterial.shader)

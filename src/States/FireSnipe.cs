@@ -570,9 +570,9 @@ namespace SniperRevived.States
 
         internal static void LoadEffects()
         {
-            tracerPrefab = GameAssets.Load<GameObject>("254de120d1a10e5499c6817e988b5cf8");
-            hitEffectPrefab = GameAssets.Load<GameObject>("4836b67226c3a234a8f96903c75c7918");
-            explosionPrefab = GameAssets.Load<GameObject>("fd7357124a27a1e43ba8841748ae380b");
+            tracerPrefab = GameAssets.Load<GameObject>(GameAssets.TracerHuntressSnipe);
+            hitEffectPrefab = GameAssets.Load<GameObject>(GameAssets.HitsparkCommando);
+            explosionPrefab = GameAssets.Load<GameObject>(GameAssets.ExplosionVfx);
 
             // Builds the FMJ ricochet sound effect and the Plasma and Shock visuals used by the
             // fire path.
