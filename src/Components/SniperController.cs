@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using RoR2;
+using SniperRevived.Assets;
 using SniperRevived.Audio;
 using SniperRevived.States;
 using UnityEngine;
@@ -35,7 +36,7 @@ namespace SniperRevived.Components
         // Exponential decay rate of the carried charge while not scoped.
         private const float ChargeDecayPerSecond = 0.1f;
 
-        internal SniperRevived.States.SteadyAim activeScope;
+        internal SteadyAim activeScope;
 
         private CharacterBody body;
         private bool initialized;
@@ -210,7 +211,7 @@ namespace SniperRevived.Components
 
         internal static void LoadVisual()
         {
-            GameObject orb = SniperRevived.Assets.GameAssets.Load<GameObject>(SniperRevived.Assets.GameAssets.CaptainHealingWard);
+            GameObject orb = GameAssets.Load<GameObject>(GameAssets.CaptainHealingWard);
             Transform indicator = null;
             if (orb)
             {
@@ -294,7 +295,7 @@ namespace SniperRevived.Components
             }
 
             HashSet<HealthComponent> overlapping = new HashSet<HealthComponent>();
-            foreach (Collider collider in Physics.OverlapSphere(transform.position, radius, (int)LayerIndex.entityPrecise.mask, QueryTriggerInteraction.UseGlobal))
+            foreach (Collider collider in Physics.OverlapSphere(transform.position, radius, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.UseGlobal))
             {
                 HurtBox hurtBox = collider.GetComponent<HurtBox>();
                 HealthComponent health = hurtBox ? hurtBox.healthComponent : null;

@@ -149,7 +149,7 @@ namespace SniperRevived.Content
 
             decoy = ScriptableObject.CreateInstance<DecoySkillDef>();
             Configure(decoy, "SniperRevivedDecoy", "SNIPERREVIVED_SPECIAL_DECOY_NAME", "SNIPERREVIVED_SPECIAL_DECOY_DESC",
-                "special 1/decoy.png", typeof(SniperRevived.States.DecoyActivation), "Decoy");
+                "special 1/decoy.png", typeof(DecoyActivation), "Decoy");
             decoy.reactivationIcon = SniperAssets.Icon("special 1/decoy_reactivation.png");
             decoy.interruptPriority = InterruptPriority.PrioritySkill;
             decoy.baseRechargeInterval = 12f;

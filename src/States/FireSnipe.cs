@@ -224,7 +224,7 @@ namespace SniperRevived.States
             float procCoefficient = 1f;
             // World geometry always stops the trace; most ammo also stop at the first hurtbox,
             // while FMJ keeps only the world layer.
-            int stopperMask = (int)LayerIndex.world.mask;
+            int stopperMask = LayerIndex.world.mask;
 
             // Per-ammo damage overrides as fractions of
             // damageStat * coefficient * reloadBoost.
@@ -234,14 +234,14 @@ namespace SniperRevived.States
                 // three times that, 1.08.
                 damage *= 0.2f * (1f + chargeBoost * 0.8f);
                 radius = 0.5f;
-                stopperMask |= (int)LayerIndex.entityPrecise.mask;
+                stopperMask |= LayerIndex.entityPrecise.mask;
             }
             else if (ammo == AmmoKind.Burst)
             {
                 // Each Burst shot does 0.4 of base; charge adds shots instead of damage.
                 damage *= 0.4f;
                 radius = 0.5f;
-                stopperMask |= (int)LayerIndex.entityPrecise.mask;
+                stopperMask |= LayerIndex.entityPrecise.mask;
             }
             else if (ammo == AmmoKind.Plasma)
             {
@@ -250,7 +250,7 @@ namespace SniperRevived.States
                 damage *= (1f / 13f) * (1f + chargeBoost) / PlasmaDurationScale(chargeBoost);
                 radius = 0.5f;
                 procCoefficient = 0.5f;
-                stopperMask |= (int)LayerIndex.entityPrecise.mask;
+                stopperMask |= LayerIndex.entityPrecise.mask;
                 // The Plasma bullet pushes nothing.
                 bulletForce = 0f;
             }
@@ -260,7 +260,7 @@ namespace SniperRevived.States
                 // 0.5 give 0.2 * 1.5 = 0.3 of damageStat * damageCoefficient.
                 damage = damageStat * damageCoefficient * 0.2f * (reloadBoost + chargeBoost);
                 radius = 0.1f;
-                stopperMask |= (int)LayerIndex.entityPrecise.mask;
+                stopperMask |= LayerIndex.entityPrecise.mask;
             }
             else if (ammo == AmmoKind.Spore)
             {
@@ -268,7 +268,7 @@ namespace SniperRevived.States
                 // negative charge is clamped to zero.
                 damage = damageStat * damageCoefficient * 0.2f * reloadBoost * (1f + Mathf.Sqrt(Mathf.Max(0f, chargeBoost)));
                 radius = 0.5f;
-                stopperMask |= (int)LayerIndex.entityPrecise.mask;
+                stopperMask |= LayerIndex.entityPrecise.mask;
             }
             else
             {
@@ -302,7 +302,7 @@ namespace SniperRevived.States
                 smartCollision = true,
                 falloffModel = BulletAttack.FalloffModel.None,
                 hitMask = LayerIndex.entityPrecise.mask | LayerIndex.world.mask,
-                stopperMask = (LayerMask)stopperMask,
+                stopperMask = stopperMask,
                 muzzleName = Muzzle,
                 // Plasma and Shock swap the tracer; Shock also swaps the
                 // impact effect.
@@ -711,7 +711,7 @@ namespace SniperRevived.States
             // 6 frames.
             Attach(ricochet, chain.count + 1);
 
-            ((MonoBehaviour)SniperRevivedPlugin.Instance).StartCoroutine(FireLater(ricochet, (uint)(hit.distance / 6f) + 1u));
+            SniperRevivedPlugin.Instance.StartCoroutine(FireLater(ricochet, (uint)(hit.distance / 6f) + 1u));
         }
 
         // The bullet fires a few fixed frames later, attributed to a
