@@ -31,7 +31,7 @@ namespace SniperRevived.States
         // Damage boost over charge: 0 when empty, MaxBoost when full.
         private static readonly AnimationCurve DamageCurve = new AnimationCurve(
             new Keyframe(0f, 0f, 0f, 1.5f, 0f, 0.25f),
-            new Keyframe(1f, 3f, 0f, 0f, 0.2f, 0f));
+            new Keyframe(1f, MaxBoost, 0f, 0f, 0.2f, 0f));
 
         // Over-the-shoulder camera offset used outside the scope band.
         private static readonly Vector3 ShoulderCameraPosition = new Vector3(1.2f, -0.3f, -3.5f);
